@@ -1,0 +1,34 @@
+using FishNet.Managing;
+using FishNet.Transporting;
+using UnityEngine;
+
+public class ServerPortConfig : MonoBehaviour
+{
+    [SerializeField] private NetworkManager _networkManager;
+
+    private void Start()
+    {
+        // Port override applies only to headless batch-mode runs.
+        if (Application.isBatchMode) // Chạy ở chế độ Server
+        {
+            // Đặt Transport theo tham số trong batchmode
+            string[] args = System.Environment.GetCommandLineArgs();
+            // Used when no valid -port= argument is given. If several are given, the last valid
+            // one wins.
+            int port = 7777; // Default fallback
+
+            foreach (var arg in args)
+            {
+                if (arg.StartsWith("-port=") && int.TryParse(arg.Substring("-port=".Length), out int portValue))
+                {
+                    port = portValue;
+                }
+            }
+
+            // The ushort cast wraps out-of-range values, e.g. 70000 becomes 4464.
+            _networkManager.TransportManager.Transport.SetPort((ushort)port);
+
+            Debug.Log($"Server started with port: {port}");
+        }
+    }
+}
