@@ -79,7 +79,7 @@ public class HoleControllerOn : NetworkBehaviour
 
         yield return new WaitUntil(() =>
         {
-            Scene onlineScene = SceneManager.GetSceneByName("OnlineMode");
+            Scene onlineScene = UnityEngine.SceneManagement.SceneManager.GetSceneByName("OnlineMode");
             bool isLoaded = onlineScene.IsValid() && onlineScene.isLoaded;
             if (!isLoaded)
             {
@@ -103,7 +103,7 @@ public class HoleControllerOn : NetworkBehaviour
         sliderLevel.value = 0;
         NetworkManager.ClientManager.OnClientConnectionState += HandleClientConnectionState;
         OnInit();
-        SceneManager.MoveGameObjectToScene(gameObject, SceneManager.GetSceneByName("OnlineMode"));
+        UnityEngine.SceneManagement.SceneManager.MoveGameObjectToScene(gameObject, UnityEngine.SceneManagement.SceneManager.GetSceneByName("OnlineMode"));
         if (IsServerInitialized)
         {
             rgHole.isKinematic = false;
@@ -225,7 +225,7 @@ public class HoleControllerOn : NetworkBehaviour
         {
             uiRender.ShowGameStartNotification();
         }
-        var onlineScene = SceneManager.GetSceneByName("OnlineMode");
+        var onlineScene = UnityEngine.SceneManagement.SceneManager.GetSceneByName("OnlineMode");
         if(onlineScene.IsValid() && onlineScene.isLoaded)
         OnInit();
     }
@@ -667,7 +667,7 @@ public class HoleControllerOn : NetworkBehaviour
     #region LOGIC SET ROOM
     private void OnCollisionEnter(Collision collision)
     {
-        if (collision.transform.GetComponent<HoleController>())
+        if (collision.transform.GetComponent<HoleControllerOn>())
         {
             Debug.LogError("Collising Hole");
             isCollisingWithHole = true;
@@ -676,7 +676,7 @@ public class HoleControllerOn : NetworkBehaviour
 
     private void OnCollisionExit(Collision collision)
     {
-        if (collision.transform.GetComponent<HoleController>())
+        if (collision.transform.GetComponent<HoleControllerOn>())
         {
             isCollisingWithHole = false;
         }

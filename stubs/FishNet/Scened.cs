@@ -1,0 +1,58 @@
+// Stand-in for FishNet's scene manager (FishNet.Managing.Scened): a lookup by name loads a new copy
+// of the scene (scenes are stacked); a lookup by handle puts the connection into that loaded scene.
+// OnLoadEnd follows on a later frame with the scenes newly loaded.
+using System;
+using System.Collections.Generic;
+using FishNet.Connection;
+using UnityEngine.SceneManagement;
+
+namespace FishNet.Managing.Scened
+{
+    public class SceneManager
+    {
+        public event Action<SceneLoadEndEventArgs> OnLoadEnd;
+
+        public void SetMoveClientObjects(bool value) { }
+
+        public void LoadConnectionScenes(NetworkConnection conn, SceneLoadData sceneLoadData)
+        {
+            SceneLookupData lookup = sceneLoadData.SceneLookupDatas[0];
+            NetworkManager.Send(() =>
+            {
+                var loaded = new List<Scene>();
+                if (lookup.Handle == 0)
+                    loaded.Add(UnityEngine.SceneManagement.SceneManager.LoadScene(lookup.Name));
+                OnLoadEnd?.Invoke(new SceneLoadEndEventArgs { LoadedScenes = loaded.ToArray() });
+            });
+        }
+    }
+
+    public class SceneLookupData
+    {
+        public int Handle;
+        public string Name;
+        public SceneLookupData(int handle, string name) => (Handle, Name) = (handle, name);
+    }
+
+    public enum ReplaceOption { All, OnlineOnly, None }
+
+    public class LoadOptions
+    {
+        public LocalPhysicsMode LocalPhysics;
+        public bool AllowStacking;
+        public bool AutomaticallyUnload;
+    }
+
+    public class SceneLoadData
+    {
+        public SceneLookupData[] SceneLookupDatas;
+        public ReplaceOption ReplaceScenes;
+        public LoadOptions Options = new LoadOptions();
+        public SceneLoadData(SceneLookupData lookup) => SceneLookupDatas = new[] { lookup };
+    }
+
+    public struct SceneLoadEndEventArgs
+    {
+        public Scene[] LoadedScenes;
+    }
+}
