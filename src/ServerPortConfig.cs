@@ -19,13 +19,13 @@ public class ServerPortConfig : MonoBehaviour
 
             foreach (var arg in args)
             {
-                if (arg.StartsWith("-port=") && int.TryParse(arg.Substring("-port=".Length), out int portValue))
+                if (arg.StartsWith("-port=") && ushort.TryParse(arg.Substring("-port=".Length), out ushort portValue))
                 {
                     port = portValue;
                 }
             }
 
-            // The ushort cast wraps out-of-range values, e.g. 70000 becomes 4464.
+            // The value is parsed as a port, so one outside 0-65535 (e.g. 70000) is not valid.
             _networkManager.TransportManager.Transport.SetPort((ushort)port);
 
             Debug.Log($"Server started with port: {port}");
