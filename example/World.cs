@@ -140,7 +140,9 @@ public class World
                 break;
             case "click":
                 object owner = arg is "retry" or "quit" ? Object.FindFirstObjectByType<UIRender>() : Home;
-                Get<Button>(owner, arg is "play" or "retry" or "quit" ? arg + "Btn" : arg == "leave" ? "leaveRoomBtn" : arg + "RoomBtn")?.onClick.Invoke();
+                Button button = Get<Button>(owner, arg is "play" or "retry" or "quit" ? arg + "Btn" : arg == "leave" ? "leaveRoomBtn" : arg + "RoomBtn");
+                if (button && button.gameObject.activeInHierarchy)
+                    button.onClick.Invoke();
                 break;
             case "move":
                 FloatingJoystick joystick = Object.FindFirstObjectByType<FloatingJoystick>();
