@@ -550,7 +550,7 @@ public class HoleControllerOn : NetworkBehaviour
                 NetworkObject playerIde = player.FirstObject;
                 if (playerIde != null && playerIde != NetworkObject)
                 {
-                    HoleControllerOn controller = playerIde.GetComponent<HoleControllerOn>();
+                    HoleControllerOn controller = RoomManager.Instance.GetRoomById(hole.roomId).holeObjects.GetValueOrDefault(player);
 
                     if (controller != null)
                     {

@@ -18,4 +18,17 @@ public class ItemController : MonoBehaviour
         this.temp = temp;
         this.roomId = roomId;
     }
+
+    /// <summary>
+    /// The hole's owner claims the exp (its ServerRpcs require ownership), then checks its size.
+    /// </summary>
+    private void OnTriggerEnter(Collider other)
+    {
+        HoleControllerOn hole = other.GetComponent<HoleControllerOn>();
+        if (hole == null || !hole.IsOwner)
+            return;
+        hole.ServerClaimExp(hole.NetworkObject, exp, hole.m_scale);
+        hole.ServerClaimExp();
+        RoomManager.Instance.GetRoomById(roomId).GameController.DespawnItem(this);
+    }
 }

@@ -24,6 +24,7 @@ namespace UnityEngine
         /// <summary>Drops every scene, object, timer, message and network manager.</summary>
         public static void Reset()
         {
+            objects.Concat<Object>(components).ToList().ForEach(o => o.destroyed = true);
             objects.Clear(); components.Clear(); coroutines.Clear(); timers.Clear();
             SceneManager.scenes.Clear(); SceneManager.active = default;
             FishNet.Managing.NetworkManager.all.Clear(); FishNet.Managing.NetworkManager.messages.Clear();
