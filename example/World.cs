@@ -105,9 +105,10 @@ public class World
         Root<Transform>(roots, "ListGrid").gameObject.tag = "ListGrid";
         Root<FloatingJoystick>(roots, "FloatingJoystick");
         UIRender render = Root<UIRender>(roots, "UIRender");
+        GameObject resultPanel = Ui("resultPanel", render.gameObject, false);
         Set(render, ("yourScore", Ui<Text>("yourScore", render.gameObject)), ("enemyScore", Ui<Text>("enemyScore", render.gameObject)),
-            ("resultPanel", Ui("resultPanel", render.gameObject, false)), ("notifyTxt", Ui<TextMeshProUGUI>("notifyTxt", render.gameObject)),
-            ("retryBtn", Ui<Button>("retryBtn", render.gameObject)), ("quitBtn", Ui<Button>("quitBtn", render.gameObject)));
+            ("resultPanel", resultPanel), ("notifyTxt", Ui<TextMeshProUGUI>("notifyTxt", render.gameObject)),
+            ("retryBtn", Ui<Button>("retryBtn", resultPanel)), ("quitBtn", Ui<Button>("quitBtn", render.gameObject)));
         foreach (GameObject root in roots)
         {
             SceneManager.MoveGameObjectToScene(root, scene);

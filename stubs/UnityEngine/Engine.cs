@@ -26,7 +26,7 @@ namespace UnityEngine
         {
             objects.Concat<Object>(components).ToList().ForEach(o => o.destroyed = true);
             objects.Clear(); components.Clear(); coroutines.Clear(); timers.Clear();
-            SceneManager.scenes.Clear(); SceneManager.active = default;
+            SceneManager.Reset();
             FishNet.Managing.NetworkManager.all.Clear(); FishNet.Managing.NetworkManager.messages.Clear();
             DG.Tweening.Tween.all.Clear(); Physics.touching.Clear();
             Time.time = 0; Changed = null;

@@ -32,6 +32,13 @@ namespace UnityEngine.SceneManagement
         static int handles;
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
+        internal static void Reset()
+        {
+            scenes.Clear();
+            active = default;
+            sceneLoaded = null;
+        }
+
         public static Scene GetSceneByName(string name) => scenes.FirstOrDefault(s => s.name == name);
 
         /// <summary>Loads a new copy of the named scene; the first scene loaded is the active one.</summary>
