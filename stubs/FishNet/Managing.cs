@@ -73,7 +73,7 @@ namespace FishNet.Managing
         {
             listening = true;
             port = manager.TransportManager.Transport.port;
-            foreach (NetworkObject nob in UnityEngine.Engine.components.OfType<NetworkObject>().Where(n => n.gameObject.activeInHierarchy && !n.IsSpawned).ToList())
+            foreach (NetworkObject nob in Engine.Find<NetworkObject>().Where(n => !n.IsSpawned).ToList())
                 Spawn(nob, null);
             return true;
         }

@@ -84,7 +84,7 @@ namespace UnityEngine
     {
         internal static HashSet<(SphereCollider, SphereCollider)> touching = new HashSet<(SphereCollider, SphereCollider)>();
 
-        static List<SphereCollider> Colliders() => Engine.components.OfType<SphereCollider>().Where(c => !c.destroyed && c.gameObject.live).ToList();
+        static List<SphereCollider> Colliders() => Engine.Find<SphereCollider>().ToList();
 
         /// <summary>The colliders on the mask that a sphere of this radius meets, swept from origin along direction.</summary>
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask)
