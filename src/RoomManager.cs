@@ -66,9 +66,9 @@ public class RoomManager : NetworkBehaviour
                 {
                     string roomId = pendingRoom.Key;
                     Room room = pendingRoom.Value;
-                    // A room that already has a scene is skipped, so a later OnlineMode load never
-                    // reassigns it.
-                    if (!roomScenes.ContainsKey(roomId))
+                    // The scene goes to the room whose players it was loaded for. A room that already
+                    // has a scene is skipped, so a later OnlineMode load never reassigns it.
+                    if (!roomScenes.ContainsKey(roomId) && room.Players.Any(args.QueueData.Connections.Contains))
                     {
                         roomScenes[roomId] = scene;
                         Debug.Log($"Assigned scene {scene.name} (handle: {scene.handle}) to room {roomId}");
@@ -81,7 +81,7 @@ public class RoomManager : NetworkBehaviour
                             {
                                 Vector3 holeSpawnPos = 5f * new Vector3(i, 0, i);
                                 GameObject hole = Instantiate(holeObject, holeSpawnPos, Quaternion.identity);
-                                Spawn(hole, player, default(Scene));
+                                Spawn(hole, player, scene);
                                 HoleControllerOn holeController = hole.GetComponent<HoleControllerOn>();
                                 if (holeController)
                                 {
@@ -100,7 +100,7 @@ public class RoomManager : NetworkBehaviour
                             }
                         }
                         GameObject gameCTLIns = Instantiate(gameCTL, Vector3.zero, Quaternion.identity);
-                        Spawn(gameCTLIns, null, default(Scene));
+                        Spawn(gameCTLIns, null, scene);
                         room.GameController = gameCTLIns.GetComponent<GameControllerOn>();
                         // The game starts here only when both players are present. A one-player
                         // room waits until JoinRoom fills it.
@@ -251,7 +251,7 @@ public class RoomManager : NetworkBehaviour
             // slot in SceneManager_OnSceneLoaded.
             Vector3 holeSpawnPos = 5f * new Vector3(room.Players.Count - 1, 0, room.Players.Count - 1);
             GameObject hole = Instantiate(holeObject, holeSpawnPos, Quaternion.identity);
-            Spawn(hole, player, default(Scene));
+            Spawn(hole, player, scene);
             HoleControllerOn holeController = hole.GetComponent<HoleControllerOn>();
             if (holeController)
             {
@@ -351,10 +351,9 @@ public class RoomManager : NetworkBehaviour
             Options = new LoadOptions() { LocalPhysics = LocalPhysicsMode.Physics3D, AllowStacking = true, AutomaticallyUnload = true }
         };
 
+        base.SceneManager.LoadConnectionScenes(room.Players.ToArray(), sceneLoad);
         foreach (var player in room.Players)
         {
-            base.SceneManager.LoadConnectionScenes(player, sceneLoad);
-          
             // Requires every player to have a FirstObject carrying PlayerNetwork, or this throws.
             player.FirstObject.GetComponent<PlayerNetwork>().TargetSetActiveCanvas(player, false);
             Debug.Log($"Loading new OnlineMode instance for player {player.ClientId} in room {roomId}");

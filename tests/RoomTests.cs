@@ -45,6 +45,33 @@ public class RoomTests
         Assert.Contains("canvasLobbyObject: hidden", world.Output);
         Assert.Equal("notifyTxt: Game Start!", Notice(world, "notifyTxt"));
         Assert.Equal(2, Count<HoleControllerOn>());
+        Assert.Equal(1, Count<UIRender>());
+        InOwnScene(peerCreates ? "r2" : "r1");
+    }
+
+    /// <summary>The room's holes and game controller are in the scene assigned to it.</summary>
+    static void InOwnScene(string roomId)
+    {
+        Room room = RoomManager.Instance.GetRoomById(roomId);
+        Scene scene = World.Get<Dictionary<string, Scene>>(RoomManager.Instance, "roomScenes")[roomId];
+        Assert.All(room.holeObjects.Values.Select(hole => hole.gameObject).Append(room.GameController.gameObject), g => Assert.Equal(scene.handle, g.scene.handle));
+    }
+
+    [Fact]
+    public void RoomsLoadingTogetherGetASceneEach()
+    {
+        World world = Play(Connect().Concat(new[] { "type room r1", "click create", "peer connect 127.0.0.1 7777", "wait 0.1", "peer create r2" }).ToArray());
+        NetworkManager[] others = { new GameObject("Third").AddComponent<NetworkManager>(), new GameObject("Fourth").AddComponent<NetworkManager>() };
+        foreach (NetworkManager other in others)
+            other.ClientManager.StartConnection();
+        world.Wait(0.1f);
+        others[0].ClientManager.Connection.FirstObject.GetComponent<PlayerNetwork>().JoinRoomServerRpc("r1");
+        others[1].ClientManager.Connection.FirstObject.GetComponent<PlayerNetwork>().JoinRoomServerRpc("r2");
+        world.Wait(0.5f);
+        Assert.Equal(4, Count<HoleControllerOn>());
+        InOwnScene("r1");
+        InOwnScene("r2");
+        Assert.NotEqual(World.Get<Dictionary<string, Scene>>(RoomManager.Instance, "roomScenes")["r1"].handle, World.Get<Dictionary<string, Scene>>(RoomManager.Instance, "roomScenes")["r2"].handle);
     }
 
     [Fact]

@@ -49,8 +49,13 @@ namespace FishNet.Object
         public virtual void OnStopServer() { }
         public virtual void OnStopNetwork() { }
 
-        public void Spawn(GameObject go, NetworkConnection ownerConnection = null, UnityEngine.SceneManagement.Scene scene = default) =>
+        /// <summary>A valid scene takes the object; else it stays in the scene it is in.</summary>
+        public void Spawn(GameObject go, NetworkConnection ownerConnection = null, UnityEngine.SceneManagement.Scene scene = default)
+        {
+            if (scene.IsValid())
+                UnityEngine.SceneManagement.SceneManager.MoveGameObjectToScene(go, scene);
             ServerManager.Spawn(go.GetComponent<NetworkObject>(), ownerConnection);
+        }
 
         /// <summary>Called by each RPC method first (woven in): true queues the call and skips the body; false runs it, being its delivery.</summary>
         public bool QueueRpc(RuntimeMethodHandle handle, object[] args)

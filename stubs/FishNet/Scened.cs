@@ -1,6 +1,6 @@
 // Stand-in for FishNet's scene manager (FishNet.Managing.Scened): a lookup by name loads a new copy
 // of the scene (scenes are stacked); a lookup by handle puts the connection into that loaded scene.
-// OnLoadEnd follows on a later frame with the scenes newly loaded.
+// OnLoadEnd follows on a later frame with the scenes newly loaded and the connections they were loaded for.
 using System;
 using System.Collections.Generic;
 using FishNet.Connection;
@@ -14,7 +14,10 @@ namespace FishNet.Managing.Scened
 
         public void SetMoveClientObjects(bool value) { }
 
-        public void LoadConnectionScenes(NetworkConnection conn, SceneLoadData sceneLoadData)
+        public void LoadConnectionScenes(NetworkConnection conn, SceneLoadData sceneLoadData) =>
+            LoadConnectionScenes(new[] { conn }, sceneLoadData);
+
+        public void LoadConnectionScenes(NetworkConnection[] conns, SceneLoadData sceneLoadData)
         {
             SceneLookupData lookup = sceneLoadData.SceneLookupDatas[0];
             NetworkManager.Send(() =>
@@ -22,7 +25,7 @@ namespace FishNet.Managing.Scened
                 var loaded = new List<Scene>();
                 if (lookup.Handle == 0)
                     loaded.Add(UnityEngine.SceneManagement.SceneManager.LoadScene(lookup.Name));
-                OnLoadEnd?.Invoke(new SceneLoadEndEventArgs { LoadedScenes = loaded.ToArray() });
+                OnLoadEnd?.Invoke(new SceneLoadEndEventArgs { QueueData = new LoadQueueData { Connections = conns }, LoadedScenes = loaded.ToArray() });
             });
         }
     }
@@ -51,8 +54,14 @@ namespace FishNet.Managing.Scened
         public SceneLoadData(SceneLookupData lookup) => SceneLookupDatas = new[] { lookup };
     }
 
+    public class LoadQueueData
+    {
+        public NetworkConnection[] Connections;
+    }
+
     public struct SceneLoadEndEventArgs
     {
+        public LoadQueueData QueueData;
         public Scene[] LoadedScenes;
     }
 }
