@@ -288,7 +288,7 @@ public class HoleControllerOn : NetworkBehaviour
             if (TimeUntilReset(dateTimeStart_Magnet, 8) > TimeSpan.Zero)
             {
                 Singleton<MainCanvas>.Instance.popupGameplay.UpdateSlider(2, TimeUntilReset(dateTimeStart_Magnet, 8));
-                RaycastHit[] spheres = Physics.SphereCastAll(transform.position, radius, Vector3.forward, Mathf.Infinity, layerItem);
+                RaycastHit[] spheres = Physics.SphereCastAll(transform.position, radius, Vector3.forward, 0, layerItem);
                 for (int i = 0; i < spheres.Length; i++)
                 {
                     var obj = spheres[i].transform;

@@ -54,10 +54,14 @@ public class BoosterTests
         Vector3 at = hole.transform.position;
         ItemController near = Engine.Find<ItemController>().Single(item => item.transform.position == at + new Vector3(2, 0, 0));
         ItemController far = Engine.Find<ItemController>().Single(item => item.transform.position == at + new Vector3(4, 0, 0));
+        // Out of the magnet's reach, but on the forward side within its radius of the forward axis.
+        ItemController ahead = Engine.Find<ItemController>().First(item => item.transform.position.z - at.z > 2.5f && Math.Abs(item.transform.position.x - at.x) <= 2);
+        Vector3 aheadAt = ahead.transform.position;
         hole.Booster_Magnet();
         world.Wait(0.2f);
         Assert.InRange(Vector3.Distance(near.transform.position, at), 0.9f, 1.5f);
         Assert.Equal(at + new Vector3(4, 0, 0), far.transform.position);
+        Assert.Equal(aheadAt, ahead.transform.position);
         Assert.True(Bar(2).gameObject.activeSelf);
         hole.ReturnTimeBooster(-8);
         world.Wait(0.1f);
