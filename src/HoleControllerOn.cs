@@ -122,7 +122,7 @@ public class HoleControllerOn : NetworkBehaviour
 
     private void HandleClientConnectionState(FishNet.Transporting.ClientConnectionStateArgs args)
     {
-        if (args.ConnectionState == FishNet.Transporting.LocalConnectionState.Starting)
+        if (args.ConnectionState == FishNet.Transporting.LocalConnectionState.Stopped)
         {
             DisConnect();
         }

@@ -21,7 +21,8 @@ public class RoomManager : NetworkBehaviour
     private List<Room> rooms = new List<Room>();
     /// <summary>
     /// Rooms whose OnlineMode load has been requested but not yet assigned a scene. Entries are
-    /// removed in SceneManager_OnSceneLoaded once holes and the game controller are spawned.
+    /// removed in SceneManager_OnSceneLoaded once holes and the game controller are spawned, or
+    /// when the room empties first.
     /// </summary>
     private Dictionary<string, Room> pendingRooms = new Dictionary<string, Room>();
     /// <summary>
@@ -149,6 +150,7 @@ public class RoomManager : NetworkBehaviour
                     if (room.Players.Count == 0)
                     {
                         roomsToRemove.Add(room);
+                        pendingRooms.Remove(room.RoomId);
                         if (roomScenes.ContainsKey(room.RoomId))
                         {
                             UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync(roomScenes[room.RoomId]);
@@ -164,9 +166,8 @@ public class RoomManager : NetworkBehaviour
                             Debug.Log($"Despawned all items in room {room.RoomId} due to player leave.");
                         }
                         // The remaining player is now Players[0] and goes back to waiting. If it
-                        // has no holeObjects entry, the lookup throws and the catch below only
-                        // logs it.
-                        room.holeObjects[room.Players[0]].ClientWaitGame(room.Players[0]);
+                        // has no hole yet, its scene is still loading and there is nothing to stop.
+                        room.holeObjects.GetValueOrDefault(room.Players[0])?.ClientWaitGame(room.Players[0]);
                     }
                 }
             }
@@ -314,6 +315,7 @@ public class RoomManager : NetworkBehaviour
         if (room.Players.Count == 0)
         {
             rooms.Remove(room);
+            pendingRooms.Remove(roomId);
             if (roomScenes.ContainsKey(roomId))
             {
                 UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync(roomScenes[roomId]);
@@ -326,7 +328,7 @@ public class RoomManager : NetworkBehaviour
 
         if (room.Players.Count > 0)
         {
-            room.holeObjects[room.Players[0]].ClientWaitGame(room.Players[0]);
+            room.holeObjects.GetValueOrDefault(room.Players[0])?.ClientWaitGame(room.Players[0]);
         }
     }
 

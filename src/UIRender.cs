@@ -19,7 +19,8 @@ public class UIRender : MonoBehaviour
         {
             Debug.LogError("notifyTxt is not assigned in UIRender!");
         }
-        notifyTxt.text = ""; // Clear initial notification
+        else
+            notifyTxt.text = ""; // Clear initial notification
 
         retryBtn.onClick.AddListener(OnRetryClick);
 
@@ -84,9 +85,8 @@ public class UIRender : MonoBehaviour
     }
     private void OnQuitClick()
     {
-        // Requires the local connection to have a FirstObject. The notice is shown even if no
-        // PlayerNetwork is found.
-        PlayerNetwork playerNetwork = FishNet.InstanceFinder.ClientManager.Connection.FirstObject.GetComponent<PlayerNetwork>();
+        // The notice is shown even if the local connection has no FirstObject or no PlayerNetwork.
+        PlayerNetwork playerNetwork = FishNet.InstanceFinder.ClientManager.Connection.FirstObject?.GetComponent<PlayerNetwork>();
         if (playerNetwork != null)
         {
             playerNetwork.LeaveRoomServerRpc(true);
