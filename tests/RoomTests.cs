@@ -53,9 +53,10 @@ public class RoomTests
     static void InOwnScene(string roomId)
     {
         Room room = RoomManager.Instance.GetRoomById(roomId);
-        Scene scene = World.Get<Dictionary<string, Scene>>(RoomManager.Instance, "roomScenes")[roomId];
-        Assert.All(room.holeObjects.Values.Select(hole => hole.gameObject).Append(room.GameController.gameObject), g => Assert.Equal(scene.handle, g.scene.handle));
+        Assert.All(room.holeObjects.Values.Select(hole => hole.gameObject).Append(room.GameController.gameObject), g => Assert.Equal(RoomScene(roomId).handle, g.scene.handle));
     }
+
+    static Scene RoomScene(string roomId) => World.Get<Dictionary<string, Scene>>(RoomManager.Instance, "roomScenes")[roomId];
 
     [Fact]
     public void RoomsLoadingTogetherGetASceneEach()
@@ -71,7 +72,7 @@ public class RoomTests
         Assert.Equal(4, Count<HoleControllerOn>());
         InOwnScene("r1");
         InOwnScene("r2");
-        Assert.NotEqual(World.Get<Dictionary<string, Scene>>(RoomManager.Instance, "roomScenes")["r1"].handle, World.Get<Dictionary<string, Scene>>(RoomManager.Instance, "roomScenes")["r2"].handle);
+        Assert.NotEqual(RoomScene("r1").handle, RoomScene("r2").handle);
     }
 
     [Fact]
