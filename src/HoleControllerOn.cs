@@ -547,8 +547,8 @@ public class HoleControllerOn : NetworkBehaviour
         {
             if (player != Owner)
             {
-                NetworkObject playerIde = player.FirstObject;
-                if (playerIde != null && playerIde != NetworkObject)
+                NetworkObject playerObject = player.FirstObject;
+                if (playerObject != null && playerObject != NetworkObject)
                 {
                     HoleControllerOn controller = RoomManager.Instance.GetRoomById(hole.roomId).holeObjects.GetValueOrDefault(player);
 
