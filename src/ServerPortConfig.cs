@@ -15,7 +15,7 @@ public class ServerPortConfig : MonoBehaviour
             string[] args = System.Environment.GetCommandLineArgs();
             // Used when no valid -port= argument is given. If several are given, the last valid
             // one wins.
-            int port = 7777; // Default fallback
+            ushort port = 7777; // Default fallback
 
             foreach (var arg in args)
             {
@@ -26,7 +26,7 @@ public class ServerPortConfig : MonoBehaviour
             }
 
             // The value is parsed as a port, so one outside 0-65535 (e.g. 70000) is not valid.
-            _networkManager.TransportManager.Transport.SetPort((ushort)port);
+            _networkManager.TransportManager.Transport.SetPort(port);
 
             Debug.Log($"Server started with port: {port}");
         }
