@@ -201,7 +201,7 @@ public class HoleControllerOn : NetworkBehaviour
         TF_Skin.rotation = rotation;
     }
 
-    [FishNet.Object.TargetRpc]
+    [TargetRpc]
     public void TargetSetGameStart(NetworkConnection conn, bool isStarted)
     {
         isGameStarted = isStarted;
