@@ -32,7 +32,7 @@ public class GameControllerOn : NetworkBehaviour
     /// </summary>
     private static List<Vector3> beginHolePos = new List<Vector3>
     {
-        new Vector3(0, 0, 0),
+        Vector3.zero,
         new Vector3(5f, 0, 5f),
     };
 

@@ -21,7 +21,7 @@ public class HoleControllerOn : NetworkBehaviour
 {
     [Header("Move")]
     private FloatingJoystick floatingJoystick;
-    private Vector3 beginPos = new Vector3(0, 0, 0);
+    private Vector3 beginPos = Vector3.zero;
     private Rigidbody rgHole;
 
     [Header("Level Upgrade")]

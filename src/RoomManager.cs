@@ -227,7 +227,7 @@ public class RoomManager : NetworkBehaviour
         }
 
         Room room = GetRoomById(roomId);
-        if (room.Players.Count >= 2)
+        if (room.IsFull)
         {
             return false;
         }
